@@ -265,4 +265,42 @@ namespace GeneXus.Programs {
          private short aP7_coderror ;
    }
 
+   public class aprc_cws_retornar_credenciales__afprivado : IDataStoreHelper
+   {
+      public string getDataStoreName( )
+      {
+         return "AFPrivado";
+      }
+
+      public ForEachCursor[] getCursors( )
+      {
+         return new ForEachCursor[] {
+             new ForEachCursor("SELECT [CWS_WebServiceId], [CWS_WSS_FCHFIN], [CWS_WSS_FCHINI], [CWS_Nombre], [CWS_KEY_WS], [CWS_AFSerCod], [CWS_KEY_WS_Priv] FROM [CWS_WebService] WHERE ([CWS_Nombre] = @AV10CWS_Nombre) AND ([CWS_KEY_WS] = @Gx_Key) AND ([CWS_WSS_FCHINI] <= date(@Gx_date)) AND ([CWS_WSS_FCHFIN] >= date(@Gx_date)) ORDER BY [CWS_WebServiceId]", new string[] {"@Gx_date", "@Gx_Key", "@AV10CWS_Nombre"})
+         };
+      }
+
+      public void getResults( int cursor ,
+                              IFieldGetter rslt ,
+                              Object[] buf )
+      {
+         switch ( cursor )
+         {
+               case 0 :
+                  ((long[]) buf[0])[0] = rslt.getLong(1);
+                  ((DateTime[]) buf[1])[0] = rslt.getGXDate(2);
+                  ((bool[]) buf[2])[0] = rslt.wasNull(2);
+                  ((DateTime[]) buf[3])[0] = rslt.getGXDate(3);
+                  ((bool[]) buf[4])[0] = rslt.wasNull(3);
+                  ((string[]) buf[5])[0] = rslt.getVarchar(4);
+                  ((bool[]) buf[6])[0] = rslt.wasNull(4);
+                  ((string[]) buf[7])[0] = rslt.getVarchar(5);
+                  ((bool[]) buf[8])[0] = rslt.wasNull(5);
+                  ((long[]) buf[9])[0] = rslt.getLong(6);
+                  ((string[]) buf[10])[0] = rslt.getVarchar(7);
+                  ((bool[]) buf[11])[0] = rslt.wasNull(7);
+                  return;
+         }
+      }
+   }
+
 }
