@@ -153,7 +153,7 @@ namespace GeneXus.Programs {
                   break;
                }
                // This line sits inside the try, so an exception thrown while fetching skips it.
-               // cleanup still runs afterwards.
+               // cleanup still runs afterwards and closes the cursor.
                pr_afprivado.close(0);
             }
             catch(Exception e)
@@ -164,8 +164,8 @@ namespace GeneXus.Programs {
                AV14msgerror = e.Message.ToString();
                AV9coderror = 2;
             }
-            // cleanup runs on every path. It closes connections only when this instance owns its
-            // context.
+            // cleanup runs on every path. It closes the cursor, and closes connections only when
+            // this instance owns its context.
             this.cleanup();
          }
 
@@ -181,6 +181,7 @@ namespace GeneXus.Programs {
 
          protected void CloseOpenCursors( )
          {
+            pr_afprivado.close(0);
          }
 
          public override void initialize( )

@@ -78,8 +78,12 @@ public class ProcedureTests : IDisposable {
         GxContext context = new GxContext();
         DataStoreUtil.LoadDataStores(context);
         new aprc_cws_retornar_credenciales(context).execute(User, Pass, "PUB", "WS1", out long servicio, out string usuario, out string clave, out short coderror);
-        context.CloseConnections();
         Assert.Equal((77L, "usuario1", "clave1", (short)0), (servicio, usuario, clave, coderror));
+        // A failed decryption leaves no cursor open on the shared connection to lock out a writer.
+        new aprc_cws_retornar_credenciales(context).execute(User, "not Base64!", "PUB", "WS1", out servicio, out usuario, out clave, out coderror);
+        Sql("DELETE FROM CWS_WebService WHERE CWS_WebServiceId = 4");
+        context.CloseConnections();
+        Assert.Equal(2, coderror);
     }
 
     [Fact]
