@@ -161,7 +161,7 @@ namespace GeneXus.Programs {
                // The exception text is kept only in AV14msgerror, and that field is never returned
                // to the caller. Callers see only status 2, and the user, password and service
                // outputs may be partly filled.
-               AV14msgerror = e.Message.ToString();
+               AV14msgerror = e.Message;
                AV9coderror = 2;
             }
             // cleanup runs on every path. It closes the cursor, and closes connections only when
